@@ -22,7 +22,7 @@ shows() {
 		elif [ -n "${2:-}" ]; then return 0; fi
 		sleep 0.1
 	done
-	echo "  waited for the screen to ${2:+stop to }show /$1/:"; tm capture-pane -p; return 1
+	echo "  waited for /$1/ ${2:-to show} on the screen:"; tm capture-pane -p; return 1
 }
 
 # start DIR: starts the program in DIR and passes its introduction.
