@@ -143,7 +143,7 @@ namespace SilentlyInstallPMPrereqs
 
 					// Write installer name.
 					Console.ForegroundColor = ConsoleColor.White;
-					Console.Write($"{installerName}");
+					Console.Write(installerName);
 
 					// Set the cursor position and write the message.
 					Console.SetCursorPosition(adjustedPosition, Console.CursorTop);
