@@ -137,7 +137,7 @@ namespace SilentlyInstallPMPrereqs
 					string message = isSuccess ? "COMPLETED" : "FAILED (A newer version of this package may already be installed.)";
 					ConsoleColor color = isSuccess ? ConsoleColor.Green : ConsoleColor.Red;
 
-					// Adjust horizontal position using numeric literal.
+					// Adjust horizontal position.
 					int horizontalOffset = 5; // Adjust this value as needed.
 					int adjustedPosition = maxInstallerNameWidth + horizontalOffset;
 
@@ -178,7 +178,7 @@ namespace SilentlyInstallPMPrereqs
 
 				if (reboot)
 				{
-					/// Clean up all remnant files.
+					// Clean up all remnant files.
 					CleanUpFiles();
 
 					Console.Clear();
@@ -195,7 +195,7 @@ namespace SilentlyInstallPMPrereqs
 				}
 				else
 				{
-					/// Clean up all remnant files.
+					// Clean up all remnant files.
 					CleanUpFiles();
 
 					Console.Clear();
@@ -210,7 +210,7 @@ namespace SilentlyInstallPMPrereqs
 			}
 			else
 			{
-				/// Clean up all remnant files.
+				// Clean up all remnant files.
 				CleanUpFiles();
 			}
 		}
